@@ -1,0 +1,376 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Data.SqlClient;
+using System.Configuration;
+
+ 
+
+namespace NIS_Space
+{
+    public class ImportFile
+    {
+        private StreamReader streamReader = null;
+        private StreamWriter streamWriter = null;
+        private string output = "output.txt";
+        private string pathName;
+        private string line;
+        private string userName;
+        private List<string> HeaderList = null;
+        private List<CheckEntity> lineList = new List<CheckEntity>();
+        private List<ResultEntity> checkList = new List<ResultEntity>();
+        private string can_checkDate = "";
+        private string bank_idC = "";
+
+
+        public static string connectionString = Convert.ToString(ConfigurationManager.ConnectionStrings["CONNSTR"]);
+
+        public void ParseFile()
+        {
+            // Get the command lines that is input: the pathName of import file
+            String[] cmdLines = System.Environment.GetCommandLineArgs();
+
+            if (cmdLines.Length == 1)
+            {
+                pathName = "Payment_03122015_CA01C.DAT";
+            }
+            else
+            {
+                // The raw command line is used rather than the args array so a path with spaces
+                // survives; everything after the first space following ".exe" is taken as the
+                // path.
+                pathName = System.Environment.CommandLine;
+
+                int index = pathName.LastIndexOf(".exe");
+                pathName = pathName.Substring(index);
+                pathName = pathName.Substring(pathName.IndexOf(" ")+1);
+             }
+       
+            // A missing file means nothing is read, written or replaced.
+            if (File.Exists(pathName))
+            {
+                try
+                {
+                    string numberOfFirstPage = Properties.Settings.Default.NumberOfFirstPage;
+                    int firstPage = int.Parse(numberOfFirstPage);
+
+                    string numberOfLines = Properties.Settings.Default.NumberOfLines;
+                    int perPage = int.Parse(numberOfLines);
+                    userName = Utility.GetWindowUserName();
+                    streamReader = new StreamReader(pathName);
+                    streamWriter = new StreamWriter(output, false);
+
+
+
+                    while ((line = streamReader.ReadLine()) != null)
+                    {
+
+                        string seperator = "\t";
+                        // Split on tabs only; each line must have at least 34 columns, because
+                        // detail reads go up to index 33.
+                        string[] fields = line.Split(seperator.ToCharArray());
+                        // Column 18 is the grouping key; it is not trimmed here, so values that
+                        // differ only in spaces form separate checks.
+                        string checkNo =  fields[18];
+                       CheckEntity ce = new CheckEntity(checkNo, fields);
+                        lineList.Add(ce);
+                    }
+
+                    // Group by check number in this import file
+                    var groups = from p in lineList
+                                 group p.Fields by p.CheckNo into g
+                                 select new { CheckNo = g.Key, Fields = g.ToList() };
+
+                    foreach (var group in groups)
+                    {
+                        string checkNo = group.CheckNo;
+
+                        var fields = group.Fields;
+
+                        ResultEntity re = new ResultEntity(checkNo, fields);
+                        checkList.Add(re);
+                    }
+
+
+                    int count = checkList.Count();
+                    for (int i = 0; i < checkList.Count; i++)
+                    {
+                        ResultEntity re = checkList[i];
+                        List<string[]> fields = re.Fields;
+
+                        string[] aline = fields[0];
+                        string output1 = "";
+                        for (int j = 0; j < aline.Length; j++)
+                        {
+                            output1 = output1 + aline[j] + "~";  
+                        }
+
+                        string comp_id = aline[3].Trim();
+                        string bank_id = aline[3].Trim();
+                        string bank_id1 = aline[3].Trim();
+
+                        string currency=aline[20].Trim();
+
+                        // For CA01, the bank code depends on currency: CAD gives CA01C, anything
+                        // else CA01U. bank_id1 keeps the raw value.
+                        if (bank_id1 == "CA01")
+                        {
+                            if (currency == "CAD")
+                                bank_idC = "CA01C";
+                            else
+                                bank_idC = "CA01U";
+                            bank_id = bank_idC;
+                        }
+                        
+                        string stockvName = aline[4].Trim();
+                        string vendorName = aline[5].Trim();
+                        string addr1 = aline[8].Trim();
+                        string addr2 = aline[9].Trim();
+                        string addr3 = aline[10].Trim();//country
+                        string addr4 = aline[11].Trim();
+                        string ven2_ad = aline[7].Trim();
+                        string ven3_ad = addr2 + " " + addr1 + " " + addr4;
+                        string ven4_ad = "";
+                        // The country is printed only when it is not US, compared without case.
+                        if (!addr3.Equals("US", StringComparison.OrdinalIgnoreCase))
+                        {
+                            ven4_ad = addr3;
+                        }
+                        // Address lines move up to close gaps: with an empty line 2, lines 3 and 4
+                        // take its place, and with line 3 still empty, line 4 moves up again.
+                        if (string.IsNullOrEmpty(ven2_ad))
+                        {
+                            ven2_ad = ven3_ad;
+                            ven3_ad = ven4_ad;
+                            ven4_ad = "";
+                        }
+                        if (string.IsNullOrEmpty(ven3_ad))
+                        {
+                            ven3_ad = ven4_ad;
+                            ven4_ad = "";
+                        }
+
+                        string checkNo = aline[18].Trim();
+                        string checkAmount = aline[19].Trim().Replace("-", "");  
+
+                        string checkDate = aline[21].Trim(); //ck_date
+                        string doc_cur = aline[12].Trim(); //doc_cur
+                        string doc_exch = aline[13].Trim(); //doc_exch
+                        string ck_type = aline[15].Trim();// check type
+
+                        string rec_id = aline[0].Trim();
+
+                        // The substring is a single character only when rec_id is 10 characters
+                        // long, e.g. "03.12.2015" gives "." and is reordered to "2015-03-12"; any
+                        // other input is split on '/'.
+                        string can_checkDate1 = rec_id.Substring(2, rec_id.Length - 9);
+                        if (can_checkDate1 == ".")
+
+                            this.can_checkDate = rec_id.Split('.')[2] + "-" + rec_id.Split('.')[0] + "-" + rec_id.Split('.')[1];
+                        else
+                            this.can_checkDate = rec_id.Split('/')[2] + "-" + rec_id.Split('/')[0] + "-" + rec_id.Split('/')[1];
+
+                        string tcl_reference = can_checkDate;//Tcl_reference
+                        string ven_id = currency;
+
+                        List<string> DList = new List<string>();
+                        List<string> DList1 = new List<string>();
+                        List<string> DList2 = new List<string>();
+                        List<string> DList3 = new List<string>();
+
+                       double totAmount = 0;
+                       double totDiscountAmount = 0;
+                       double totGrossAmount = 0;
+
+                       for (int j = 0; j < fields.Count; j++)
+                        {
+                            string tempLine = "";
+                            string[] field = fields[j];
+                            string indvoiceNo = field[25].Trim();
+                            string invDate = field[26].Trim();
+                            string cr = field[27].Trim();
+                            string dr = field[28].Trim();
+                           
+                            string amount = field[29].Trim(); //doc_amt
+                            // The sign is flipped, so "-10.00" becomes "10.00" and "10.00" becomes
+                            // "-10.00"; discount and net amounts below get the same treatment.
+                            if (amount.StartsWith("-"))
+                            {
+                                amount = amount.Replace("-", "").Trim();
+                            }
+                            else
+                            {
+                                amount = "-" + amount;
+                            }
+                            double amount1 = 0;
+                            // Double.Parse uses the current culture and throws on an empty or
+                            // malformed amount, which aborts the remaining checks.
+                            amount1 = Double.Parse(amount);
+                            totAmount = totAmount + amount1;
+                            string discountAmount = field[31].Trim();//dsc_amt
+                            if (discountAmount.StartsWith("-"))
+                            {
+                                discountAmount = discountAmount.Replace("-", "").Trim();
+                            }
+                            else
+                            {
+                                discountAmount = "-" + discountAmount;
+                            }
+                            double discountAmount1 = 0;
+                            discountAmount1 = Double.Parse(discountAmount);
+                            totDiscountAmount = totDiscountAmount + discountAmount1;
+
+                            string grossAmount = field[33].Trim();//net_doc_amt
+                            if (grossAmount.StartsWith("-"))
+                            {
+                                grossAmount = grossAmount.Replace("-", "").Trim();
+
+                            }
+                            else
+                            {
+                                grossAmount = "-" + grossAmount;
+
+                            }
+                            double grossAmount1 = 0;
+                            grossAmount1 = Double.Parse(grossAmount);
+                            totGrossAmount = totGrossAmount + grossAmount1;
+                            
+
+                            tempLine = "D~" + indvoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + grossAmount + "~";
+
+                            DList.Add(tempLine);
+
+                        }
+
+                        // The summed net column is replaced by gross minus discount, e.g. 100 - 2
+                        // = 98.
+                        totGrossAmount = totAmount - totDiscountAmount;
+
+                        DateTime currentTime = DateTime.Now;
+                        string dateString = currentTime.ToString("yyyyMMdd");
+                        string timeString = currentTime.ToString("HHmmss");
+                        // The folder name is built from the time each check is processed, so
+                        // checks in one run can differ by seconds.
+                        string tox_folder = dateString +"_" + timeString + "_"   + aline[1];
+
+                        string header_line = "H~" + checkNo + "~" + tcl_reference + "~" + stockvName + "~" + vendorName +
+                                                        "~" + ven2_ad + "~" + ven3_ad + "~" + ven4_ad + "~" + totAmount + "~" + totDiscountAmount
+                                                        + "~" + totGrossAmount + "~" + doc_exch + "~" + doc_cur + "~" + ck_type + "~" + currency + "~" +
+                                                        comp_id + "~" + bank_id + "~" + bank_id1 + "~" + can_checkDate + "~" + tox_folder + "~" + ven_id + "~";
+
+                        string blank_line = "D~~~~~~~~";
+
+
+                        // Only checks with more detail lines than the first-page setting are
+                        // paged; lines from index 20 onward go to continuation pages, padded with
+                        // blank lines up to perPage.
+                        if (DList.Count > firstPage)  // more lines than fit on page 1 
+                        {
+
+                            for (int m = 20; m < DList.Count; m++)
+                            {
+
+                                DList1.Add(DList[m]);
+                            }
+                            if (DList1.Count < perPage)
+
+                            {
+                                int count3 = perPage - DList1.Count;
+
+                                for (int j = 0; j < count3; j++)
+                                {
+                                    DList1.Add(blank_line);
+
+                                }
+                            }
+                            for (int j = 0; j < DList1.Count; j++)
+                            {
+                                DList2.Add(DList1[j]);
+
+                            }
+
+
+                            // The first 20 lines are kept, then the continuation block is appended
+                            // twice.
+                            for (int j = 0; j < 20; j++)
+                            {
+                                DList3.Add(DList[j]);
+
+                            }
+                            DList.Clear();
+
+                            for (int j = 0; j < 20; j++)
+                            {
+
+                                DList.Add(DList3[j]);
+                            }
+
+                            for (int j = 0; j < DList2.Count; j++)
+                            {
+
+                                DList.Add(DList2[j]);
+
+
+                            }
+                            for (int j = 0; j < DList2.Count; j++)
+                            {
+                                DList.Add(DList2[j]);
+                            }
+                        }
+                        string to_continue = "";
+                        // The continuation banner appears when more than 20 detail lines will be
+                        // written, even where no paging took place.
+                        if (DList.Count > 20)
+                        {
+                            to_continue = "********** TO BE CONTINUED **********";  
+
+                        
+                        }
+
+                        string footer_line =  to_continue + "~" + totAmount + "~" + totDiscountAmount
+                                                        + "~" + totGrossAmount + "~" ;
+                        // The header and footer values are joined into one '~'-separated record.
+                        string line1 = header_line + footer_line ;
+
+                        streamWriter.WriteLine(line1);
+
+                        // write details into export file
+                        for (int j = 0; j < DList.Count; j++)
+                        {
+                            streamWriter.WriteLine(DList[j]);
+                        }
+                       
+                         // The lists are created again for each check, so clearing them here does
+                         // not change the output.
+                         DList.Clear();
+                         DList1.Clear();
+                         DList2.Clear();
+                         DList3.Clear();
+                       
+                   }
+                }
+                catch (Exception e)
+                {
+
+                    // Errors are swallowed; the partial output still replaces the import file
+                    // afterwards.
+                    string ex = "" + e.Message;
+
+                }
+                finally
+                {
+                    if (streamReader != null)
+                        streamReader.Close();
+                    if (streamWriter != null)
+                        streamWriter.Close();
+                }
+                // The import file is replaced by the rewritten output, with no backup kept.
+                NIS_Space.Utility.OverWriteImportFile(output, pathName);
+            }
+            else
+            {
+            }
+        }
+    }
+}
