@@ -109,16 +109,16 @@ namespace NIS_Space.Tests
             string[] longFields = lines[0].Split('~');
             Assert.Equal("********** TO BE CONTINUED **********", longFields[21]);
             Assert.Equal("25", longFields[8]);
-            string[] rest = Enumerable.Range(21, 5).Select(n => "D~L" + n + "~20150301~C~D~1~-0~1~")
-                .Concat(Enumerable.Repeat("D~~~~~~~~", 85)).ToArray();
-            string[] expected = Enumerable.Range(1, 20).Select(n => "D~L" + n + "~20150301~C~D~1~-0~1~")
-                .Concat(rest).Concat(rest).ToArray();
+            Func<string, int, int, string[]> details = (prefix, from, count) =>
+                Enumerable.Range(from, count).Select(n => "D~" + prefix + n + "~20150301~C~D~1~-0~1~").ToArray();
+            string[] rest = details("L", 21, 5).Concat(Enumerable.Repeat("D~~~~~~~~", 85)).ToArray();
+            string[] expected = details("L", 1, 20).Concat(rest).Concat(rest).ToArray();
             Assert.Equal(expected, lines.Skip(1).Take(200).ToArray());
 
             string[] shortFields = lines[201].Split('~');
             Assert.Equal("500", shortFields[1]);
             Assert.Equal("", shortFields[21]);
-            Assert.Equal(Enumerable.Range(1, 20).Select(n => "D~S" + n + "~20150301~C~D~1~-0~1~").ToArray(), lines.Skip(202).ToArray());
+            Assert.Equal(details("S", 1, 20), lines.Skip(202).ToArray());
         }
 
         [Fact]
