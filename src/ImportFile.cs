@@ -38,11 +38,11 @@ namespace NIS_Space
             else
             {
                 // The raw command line is used rather than the args array so a path with spaces
-                // survives; everything after the first space following ".exe" is taken as the
-                // path.
+                // survives; everything after the first space following ".exe", in any case, is
+                // taken as the path (after the first space at all when the name has no ".exe").
                 pathName = System.Environment.CommandLine;
 
-                int index = pathName.LastIndexOf(".exe");
+                int index = Math.Max(0, pathName.LastIndexOf(".exe", StringComparison.OrdinalIgnoreCase));
                 pathName = pathName.Substring(index);
                 pathName = pathName.Substring(pathName.IndexOf(" ")+1);
              }
@@ -205,7 +205,7 @@ namespace NIS_Space
                             }
                             double amount1 = 0;
                             // Double.Parse uses the current culture and throws on an empty or
-                            // malformed amount, which aborts the remaining checks.
+                            // malformed amount, which stops the run and leaves the import file as it was.
                             amount1 = Double.Parse(amount);
                             totAmount = totAmount + amount1;
                             string discountAmount = field[31].Trim();//dsc_amt
@@ -353,9 +353,9 @@ namespace NIS_Space
                 catch (Exception e)
                 {
 
-                    // Errors are swallowed; the partial output still replaces the import file
-                    // afterwards.
+                    // Errors are passed on to the caller, and the import file is left as it was.
                     string ex = "" + e.Message;
+                    throw;
 
                 }
                 finally

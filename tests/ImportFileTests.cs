@@ -25,10 +25,11 @@ namespace NIS_Space.Tests
             return dir;
         }
 
-        // Starts the built program in dir, as a user would, and waits for it.
-        static void Run(string dir, string argument)
+        // Starts the built program (or the given copy of it) in dir, as a user would, and returns
+        // its exit code.
+        static int Run(string dir, string argument, string exe = null)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NIS_Space.exe");
+            exe = exe ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NIS_Space.exe");
             bool mono = Type.GetType("Mono.Runtime") != null;
             var start = new ProcessStartInfo(mono ? "mono" : exe, ((mono ? "\"" + exe + "\" " : "") + argument).Trim())
             {
@@ -38,6 +39,7 @@ namespace NIS_Space.Tests
             using (Process process = Process.Start(start))
             {
                 Assert.True(process.WaitForExit(60000));
+                return process.ExitCode;
             }
         }
 
@@ -119,6 +121,31 @@ namespace NIS_Space.Tests
             Assert.Equal("500", shortFields[1]);
             Assert.Equal("", shortFields[21]);
             Assert.Equal(details("S", 1, 20), lines.Skip(202).ToArray());
+        }
+
+        [Fact]
+        public void UpperCaseExeNameStillFindsThePath()
+        {
+            string dir = NewFolder();
+            string exe = Path.Combine(dir, "NIS_SPACE.EXE");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NIS_Space.exe"), exe);
+            string path = Path.Combine(dir, "in.DAT");
+            File.WriteAllLines(path, new[] { Row("600", "CAD", "A", "CA", "I1", "-1", "0", "-1") });
+
+            Assert.Equal(0, Run(dir, path, exe));
+            Assert.StartsWith("H~600~", File.ReadAllLines(path)[0]);
+        }
+
+        [Fact]
+        public void UnreadableLineFailsAndKeepsTheFile()
+        {
+            string dir = NewFolder();
+            string path = Path.Combine(dir, "in.DAT");
+            string[] input = { Row("700", "CAD", "A", "CA", "I1", "-1", "0", "-1"), "" };
+            File.WriteAllLines(path, input);
+
+            Assert.NotEqual(0, Run(dir, path));
+            Assert.Equal(input, File.ReadAllLines(path));
         }
 
         [Fact]
