@@ -25,11 +25,13 @@ namespace NIS_Space.Tests
             return dir;
         }
 
+        static readonly string BuiltExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NIS_Space.exe");
+
         // Starts the built program (or the given copy of it) in dir, as a user would, and returns
         // its exit code.
         static int Run(string dir, string argument, string exe = null)
         {
-            exe = exe ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NIS_Space.exe");
+            exe = exe ?? BuiltExe;
             bool mono = Type.GetType("Mono.Runtime") != null;
             var start = new ProcessStartInfo(mono ? "mono" : exe, ((mono ? "\"" + exe + "\" " : "") + argument).Trim())
             {
@@ -128,7 +130,7 @@ namespace NIS_Space.Tests
         {
             string dir = NewFolder();
             string exe = Path.Combine(dir, "NIS_SPACE.EXE");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NIS_Space.exe"), exe);
+            File.Copy(BuiltExe, exe);
             string path = Path.Combine(dir, "in.DAT");
             File.WriteAllLines(path, new[] { Row("600", "CAD", "A", "CA", "I1", "-1", "0", "-1") });
 
