@@ -100,21 +100,21 @@ namespace NIS_Space
                         List<string[]> fields = re.Fields;
 
                         string[] aline = fields[0];
-                        string output1 = "";
+                        string rawLine = "";
                         for (int j = 0; j < aline.Length; j++)
                         {
-                            output1 = output1 + aline[j] + "~";  
+                            rawLine = rawLine + aline[j] + "~";  
                         }
 
                         string comp_id = aline[3].Trim();
                         string bank_id = aline[3].Trim();
-                        string bank_id1 = aline[3].Trim();
+                        string bank_id_raw = aline[3].Trim();
 
                         string currency=aline[20].Trim();
 
                         // For CA01, the bank code depends on currency: CAD gives CA01C, anything
-                        // else CA01U. bank_id1 keeps the raw value.
-                        if (bank_id1 == "CA01")
+                        // else CA01U. bank_id_raw keeps the raw value.
+                        if (bank_id_raw == "CA01")
                         {
                             if (currency == "CAD")
                                 bank_idC = "CA01C";
@@ -164,8 +164,8 @@ namespace NIS_Space
                         // The substring is a single character only when rec_id is 10 characters
                         // long, e.g. "03.12.2015" gives "." and is reordered to "2015-03-12"; any
                         // other input is split on '/'.
-                        string can_checkDate1 = rec_id.Substring(2, rec_id.Length - 9);
-                        if (can_checkDate1 == ".")
+                        string dateSeparator = rec_id.Substring(2, rec_id.Length - 9);
+                        if (dateSeparator == ".")
 
                             this.can_checkDate = rec_id.Split('.')[2] + "-" + rec_id.Split('.')[0] + "-" + rec_id.Split('.')[1];
                         else
@@ -174,10 +174,10 @@ namespace NIS_Space
                         string tcl_reference = can_checkDate;//Tcl_reference
                         string ven_id = currency;
 
-                        List<string> DList = new List<string>();
-                        List<string> DList1 = new List<string>();
-                        List<string> DList2 = new List<string>();
-                        List<string> DList3 = new List<string>();
+                        List<string> detailLines = new List<string>();
+                        List<string> overflowLines = new List<string>();
+                        List<string> continuationPage = new List<string>();
+                        List<string> firstPageLines = new List<string>();
 
                        double totAmount = 0;
                        double totDiscountAmount = 0;
@@ -239,7 +239,7 @@ namespace NIS_Space
 
                             tempLine = "D~" + indvoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + grossAmount + "~";
 
-                            DList.Add(tempLine);
+                            detailLines.Add(tempLine);
 
                         }
 
@@ -257,7 +257,7 @@ namespace NIS_Space
                         string header_line = "H~" + checkNo + "~" + tcl_reference + "~" + stockvName + "~" + vendorName +
                                                         "~" + ven2_ad + "~" + ven3_ad + "~" + ven4_ad + "~" + totAmount + "~" + totDiscountAmount
                                                         + "~" + totGrossAmount + "~" + doc_exch + "~" + doc_cur + "~" + ck_type + "~" + currency + "~" +
-                                                        comp_id + "~" + bank_id + "~" + bank_id1 + "~" + can_checkDate + "~" + tox_folder + "~" + ven_id + "~";
+                                                        comp_id + "~" + bank_id + "~" + bank_id_raw + "~" + can_checkDate + "~" + tox_folder + "~" + ven_id + "~";
 
                         string blank_line = "D~~~~~~~~";
 
@@ -265,28 +265,28 @@ namespace NIS_Space
                         // Only checks with more detail lines than the first-page setting are
                         // paged; lines from index 20 onward go to continuation pages, padded with
                         // blank lines up to perPage.
-                        if (DList.Count > firstPage)  // more lines than fit on page 1 
+                        if (detailLines.Count > firstPage)  // more lines than fit on page 1 
                         {
 
-                            for (int m = 20; m < DList.Count; m++)
+                            for (int m = 20; m < detailLines.Count; m++)
                             {
 
-                                DList1.Add(DList[m]);
+                                overflowLines.Add(detailLines[m]);
                             }
-                            if (DList1.Count < perPage)
+                            if (overflowLines.Count < perPage)
 
                             {
-                                int count3 = perPage - DList1.Count;
+                                int blankCount = perPage - overflowLines.Count;
 
-                                for (int j = 0; j < count3; j++)
+                                for (int j = 0; j < blankCount; j++)
                                 {
-                                    DList1.Add(blank_line);
+                                    overflowLines.Add(blank_line);
 
                                 }
                             }
-                            for (int j = 0; j < DList1.Count; j++)
+                            for (int j = 0; j < overflowLines.Count; j++)
                             {
-                                DList2.Add(DList1[j]);
+                                continuationPage.Add(overflowLines[j]);
 
                             }
 
@@ -295,33 +295,33 @@ namespace NIS_Space
                             // twice.
                             for (int j = 0; j < 20; j++)
                             {
-                                DList3.Add(DList[j]);
+                                firstPageLines.Add(detailLines[j]);
 
                             }
-                            DList.Clear();
+                            detailLines.Clear();
 
                             for (int j = 0; j < 20; j++)
                             {
 
-                                DList.Add(DList3[j]);
+                                detailLines.Add(firstPageLines[j]);
                             }
 
-                            for (int j = 0; j < DList2.Count; j++)
+                            for (int j = 0; j < continuationPage.Count; j++)
                             {
 
-                                DList.Add(DList2[j]);
+                                detailLines.Add(continuationPage[j]);
 
 
                             }
-                            for (int j = 0; j < DList2.Count; j++)
+                            for (int j = 0; j < continuationPage.Count; j++)
                             {
-                                DList.Add(DList2[j]);
+                                detailLines.Add(continuationPage[j]);
                             }
                         }
                         string to_continue = "";
                         // The continuation banner appears when more than 20 detail lines will be
                         // written, even where no paging took place.
-                        if (DList.Count > 20)
+                        if (detailLines.Count > 20)
                         {
                             to_continue = "********** TO BE CONTINUED **********";  
 
@@ -331,22 +331,22 @@ namespace NIS_Space
                         string footer_line =  to_continue + "~" + totAmount + "~" + totDiscountAmount
                                                         + "~" + totGrossAmount + "~" ;
                         // The header and footer values are joined into one '~'-separated record.
-                        string line1 = header_line + footer_line ;
+                        string checkRecord = header_line + footer_line ;
 
-                        streamWriter.WriteLine(line1);
+                        streamWriter.WriteLine(checkRecord);
 
                         // write details into export file
-                        for (int j = 0; j < DList.Count; j++)
+                        for (int j = 0; j < detailLines.Count; j++)
                         {
-                            streamWriter.WriteLine(DList[j]);
+                            streamWriter.WriteLine(detailLines[j]);
                         }
                        
                          // The lists are created again for each check, so clearing them here does
                          // not change the output.
-                         DList.Clear();
-                         DList1.Clear();
-                         DList2.Clear();
-                         DList3.Clear();
+                         detailLines.Clear();
+                         overflowLines.Clear();
+                         continuationPage.Clear();
+                         firstPageLines.Clear();
                        
                    }
                 }
