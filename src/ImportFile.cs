@@ -181,7 +181,7 @@ namespace NIS_Space
 
                        double totAmount = 0;
                        double totDiscountAmount = 0;
-                       double totGrossAmount = 0;
+                       double totNetAmount = 0;
 
                        for (int j = 0; j < fields.Count; j++)
                         {
@@ -221,23 +221,23 @@ namespace NIS_Space
                             discountAmount1 = Double.Parse(discountAmount);
                             totDiscountAmount = totDiscountAmount + discountAmount1;
 
-                            string grossAmount = field[33].Trim();//net_doc_amt
-                            if (grossAmount.StartsWith("-"))
+                            string netAmount = field[33].Trim();//net_doc_amt
+                            if (netAmount.StartsWith("-"))
                             {
-                                grossAmount = grossAmount.Replace("-", "").Trim();
+                                netAmount = netAmount.Replace("-", "").Trim();
 
                             }
                             else
                             {
-                                grossAmount = "-" + grossAmount;
+                                netAmount = "-" + netAmount;
 
                             }
-                            double grossAmount1 = 0;
-                            grossAmount1 = Double.Parse(grossAmount);
-                            totGrossAmount = totGrossAmount + grossAmount1;
+                            double netAmount1 = 0;
+                            netAmount1 = Double.Parse(netAmount);
+                            totNetAmount = totNetAmount + netAmount1;
                             
 
-                            tempLine = "D~" + indvoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + grossAmount + "~";
+                            tempLine = "D~" + indvoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + netAmount + "~";
 
                             detailLines.Add(tempLine);
 
@@ -245,7 +245,7 @@ namespace NIS_Space
 
                         // The summed net column is replaced by gross minus discount, e.g. 100 - 2
                         // = 98.
-                        totGrossAmount = totAmount - totDiscountAmount;
+                        totNetAmount = totAmount - totDiscountAmount;
 
                         DateTime currentTime = DateTime.Now;
                         string dateString = currentTime.ToString("yyyyMMdd");
@@ -256,7 +256,7 @@ namespace NIS_Space
 
                         string header_line = "H~" + checkNo + "~" + tcl_reference + "~" + stockvName + "~" + vendorName +
                                                         "~" + ven2_ad + "~" + ven3_ad + "~" + ven4_ad + "~" + totAmount + "~" + totDiscountAmount
-                                                        + "~" + totGrossAmount + "~" + doc_exch + "~" + doc_cur + "~" + ck_type + "~" + currency + "~" +
+                                                        + "~" + totNetAmount + "~" + doc_exch + "~" + doc_cur + "~" + ck_type + "~" + currency + "~" +
                                                         comp_id + "~" + bank_id + "~" + bank_id_raw + "~" + can_checkDate + "~" + tox_folder + "~" + ven_id + "~";
 
                         string blank_line = "D~~~~~~~~";
@@ -329,7 +329,7 @@ namespace NIS_Space
                         }
 
                         string footer_line =  to_continue + "~" + totAmount + "~" + totDiscountAmount
-                                                        + "~" + totGrossAmount + "~" ;
+                                                        + "~" + totNetAmount + "~" ;
                         // The header and footer values are joined into one '~'-separated record.
                         string checkRecord = header_line + footer_line ;
 
