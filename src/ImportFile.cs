@@ -66,10 +66,10 @@ namespace NIS_Space
                     while ((line = streamReader.ReadLine()) != null)
                     {
 
-                        string seperator = "\t";
+                        string separator = "\t";
                         // Split on tabs only; each line must have at least 34 columns, because
                         // detail reads go up to index 33.
-                        string[] fields = line.Split(seperator.ToCharArray());
+                        string[] fields = line.Split(separator.ToCharArray());
                         // Column 18 is the grouping key; it is not trimmed here, so values that
                         // differ only in spaces form separate checks.
                         string checkNo =  fields[18];
@@ -187,7 +187,7 @@ namespace NIS_Space
                         {
                             string tempLine = "";
                             string[] field = fields[j];
-                            string indvoiceNo = field[25].Trim();
+                            string invoiceNo = field[25].Trim();
                             string invDate = field[26].Trim();
                             string cr = field[27].Trim();
                             string dr = field[28].Trim();
@@ -237,7 +237,7 @@ namespace NIS_Space
                             totNetAmount = totNetAmount + netAmount1;
                             
 
-                            tempLine = "D~" + indvoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + netAmount + "~";
+                            tempLine = "D~" + invoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + netAmount + "~";
 
                             detailLines.Add(tempLine);
 
