@@ -93,7 +93,6 @@ namespace NIS_Space
                     }
 
 
-                    int count = checkList.Count();
                     for (int i = 0; i < checkList.Count; i++)
                     {
                         ResultEntity re = checkList[i];
@@ -154,7 +153,6 @@ namespace NIS_Space
                         string checkNo = aline[18].Trim();
                         string checkAmount = aline[19].Trim().Replace("-", "");  
 
-                        string checkDate = aline[21].Trim(); //ck_date
                         string doc_cur = aline[12].Trim(); //doc_cur
                         string doc_exch = aline[13].Trim(); //doc_exch
                         string ck_type = aline[15].Trim();// check type
@@ -185,7 +183,6 @@ namespace NIS_Space
 
                        for (int j = 0; j < fields.Count; j++)
                         {
-                            string tempLine = "";
                             string[] field = fields[j];
                             string invoiceNo = field[25].Trim();
                             string invDate = field[26].Trim();
@@ -203,11 +200,9 @@ namespace NIS_Space
                             {
                                 amount = "-" + amount;
                             }
-                            double amount1 = 0;
                             // Double.Parse uses the current culture and throws on an empty or
                             // malformed amount, which stops the run and leaves the import file as it was.
-                            amount1 = Double.Parse(amount);
-                            totAmount = totAmount + amount1;
+                            totAmount = totAmount + Double.Parse(amount);
                             string discountAmount = field[31].Trim();//dsc_amt
                             if (discountAmount.StartsWith("-"))
                             {
@@ -217,9 +212,7 @@ namespace NIS_Space
                             {
                                 discountAmount = "-" + discountAmount;
                             }
-                            double discountAmount1 = 0;
-                            discountAmount1 = Double.Parse(discountAmount);
-                            totDiscountAmount = totDiscountAmount + discountAmount1;
+                            totDiscountAmount = totDiscountAmount + Double.Parse(discountAmount);
 
                             string netAmount = field[33].Trim();//net_doc_amt
                             if (netAmount.StartsWith("-"))
@@ -232,14 +225,12 @@ namespace NIS_Space
                                 netAmount = "-" + netAmount;
 
                             }
-                            double netAmount1 = 0;
-                            netAmount1 = Double.Parse(netAmount);
-                            totNetAmount = totNetAmount + netAmount1;
+                            totNetAmount = totNetAmount + Double.Parse(netAmount);
                             
 
-                            tempLine = "D~" + invoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + netAmount + "~";
+                            string detailLine = "D~" + invoiceNo + "~" + invDate + "~" + cr + "~" + dr + "~" + amount + "~" + discountAmount + "~" + netAmount + "~";
 
-                            detailLines.Add(tempLine);
+                            detailLines.Add(detailLine);
 
                         }
 
@@ -350,11 +341,10 @@ namespace NIS_Space
                        
                    }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                     // Errors are passed on to the caller, and the import file is left as it was.
-                    string ex = "" + e.Message;
                     throw;
 
                 }

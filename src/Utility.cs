@@ -22,7 +22,7 @@ namespace NIS_Space
             try
             {
                 System.IO.File.Copy(output, input,true);
-                System.IO.File.Delete(( output));
+                System.IO.File.Delete(output);
             }
             catch(Exception){}
         }
