@@ -341,13 +341,8 @@ namespace NIS_Space
                        
                    }
                 }
-                catch (Exception)
-                {
-
-                    // Errors are passed on to the caller, and the import file is left as it was.
-                    throw;
-
-                }
+                // Errors are passed on to the caller once the streams are closed, and the
+                // import file is left as it was.
                 finally
                 {
                     if (streamReader != null)
